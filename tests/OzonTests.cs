@@ -13,6 +13,16 @@ namespace Tests
             Assert.False(Ozon.Ozon.CheckISBN10("5170123451"));
             Assert.False(Ozon.Ozon.CheckISBN10("517012345"));
             Assert.False(Ozon.Ozon.CheckISBN10("0306406152"));
+            Assert.True(Ozon.Ozon.CheckISBN10("5-352-00001-X"));
+            Assert.True(Ozon.Ozon.CheckISBN10("535200001x"));
+        }
+
+        [Fact]
+        public void SearchByHyphenatedTitleFindsTheBook()
+        {
+            XmlNodeList items = new Ozon.Ozon("Му-му").ReturnData().SelectNodes("Books/Item");
+            Assert.Equal(1, items.Count);
+            Assert.Equal("Му-му", items[0]["Title"].InnerText);
         }
 
         [Fact]

@@ -60,6 +60,8 @@ namespace Tests
             Assert.Equal(2, items.Count);
             Assert.Equal("Programming Web Services", items[0]["Title"].InnerText);
             Assert.Equal("Programming XML", items[1]["Title"].InnerText);
+            Assert.Equal("0", items[0].Attributes["ID"].Value);
+            Assert.Equal("1", items[1].Attributes["ID"].Value);
         }
     }
 }

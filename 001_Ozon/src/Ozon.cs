@@ -303,8 +303,8 @@ namespace Ozon
 
                 query = sb.ToString().Replace("%2A", "-");
                 // All text, ASCII included, is sent percent-encoded as windows-1251 bytes. Hyphens
-                // were turned into "*" and reach the URL as %2A.
-                fullUrlOzon = strUrl + sb.ToString();
+                // were turned into "*" for the encoding and are sent as "-" again.
+                fullUrlOzon = strUrl + query;
             }
 
             if (this.GetPagefromWeb(fullUrlOzon))
@@ -866,10 +866,10 @@ namespace Ozon
                 return false;
             }
 
-            // если последний символ не цифра
-            if (!char.IsDigit(lastIsbnNum))
+            // если последний символ не цифра и не X
+            if (!char.IsDigit(lastIsbnNum) && char.ToUpper(lastIsbnNum) != 'X')
             {
-                // The check character must be a digit to get past this point.
+                // The check character must be a digit, or X for 10, to get past this point.
                 return false;
             }
 

@@ -124,6 +124,7 @@ namespace Safari
 				// The search result lists entries under a safari root; each entry's id attribute
 				// is then fetched as a full record, so one query makes one extra request per hit.
 				XmlNode xroot = xDoc.SelectSingleNode("safari");
+				int countId = 0;
 				foreach (XmlNode xnode in xroot.ChildNodes)
 				{
 					string id = xnode.Attributes["id"].InnerText;
@@ -139,9 +140,6 @@ namespace Safari
 							xDoc2.LoadXml(line);
 							xDoc2.Normalize();
 							XmlNode xroot2 = xDoc2.SelectSingleNode("safari");
-							// countId restarts at 0 for each fetched record, so Item IDs are
-							// unique only within one record's books, not across the whole result.
-							int countId = 0;
 							foreach (XmlNode xBook in xroot2.ChildNodes)
 							{
 								// Selecting by element name and id keeps CreateXml's relative
