@@ -96,12 +96,11 @@ namespace Sites
         /// </summary>
         private static string OzonPage(string path, NameValueCollection query)
         {
-            XmlNodeList books = Catalogue.SelectNodes("catalogue/ozon/book");
-            List<string> lines = new List<string>();
             if (path == "/" && query["context"] == "search")
             {
+                List<string> lines = new List<string>();
                 string text = query["text"] ?? string.Empty;
-                foreach (XmlElement book in books)
+                foreach (XmlElement book in Catalogue.SelectNodes("catalogue/ozon/book"))
                 {
                     if (book.GetAttribute("isbn") == text)
                     {
@@ -121,15 +120,8 @@ namespace Sites
             }
 
             Match detail = Regex.Match(path, "^/context/detail/id/(\\d+)/?$");
-            foreach (XmlElement book in books)
-            {
-                if (detail.Success && book.GetAttribute("id") == detail.Groups[1].Value)
-                {
-                    return OzonDetail(book);
-                }
-            }
-
-            return null;
+            XmlElement found = detail.Success ? (XmlElement)Catalogue.SelectSingleNode("catalogue/ozon/book[@id = '" + detail.Groups[1].Value + "']") : null;
+            return found == null ? null : OzonDetail(found);
         }
 
         private static string OzonDetail(XmlElement book)
