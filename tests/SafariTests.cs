@@ -56,12 +56,17 @@ namespace Tests
         [Fact]
         public void SearchByTitleGivesEveryBookFound()
         {
+            // The first book found lacks its date: it is left out and the others are still read.
             XmlNodeList items = new Safari.Safari("programming").ReturnData().SelectNodes("Books/Item");
             Assert.Equal(2, items.Count);
             Assert.Equal("Programming Web Services", items[0]["Title"].InnerText);
             Assert.Equal("Programming XML", items[1]["Title"].InnerText);
             Assert.Equal("0", items[0].Attributes["ID"].Value);
             Assert.Equal("1", items[1].Attributes["ID"].Value);
+
+            items = new Safari.Safari("C#").ReturnData().SelectNodes("Books/Item");
+            Assert.Equal(1, items.Count);
+            Assert.Equal("Searching Text in C#", items[0]["Title"].InnerText);
         }
     }
 }

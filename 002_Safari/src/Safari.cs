@@ -31,6 +31,7 @@ namespace Safari
 		public Safari(string strQueryItem)
 		{
 			string surl = string.Empty;
+			string strTitle = strQueryItem.Trim();
 			strQueryItem = strQueryItem.Replace("-", string.Empty).Trim().TrimEnd().TrimStart();
 			if (!string.IsNullOrEmpty(strQueryItem))
 			{
@@ -56,7 +57,9 @@ namespace Safari
 				}
 				else
 				{
-					surl = siteTitle + strQueryItem;
+					// The title is sent as typed, hyphens included, and escaped so that &, # or =
+					// in it stay part of the search text.
+					surl = siteTitle + Uri.EscapeDataString(strTitle);
 				}
 				// On any download failure SafariPage stays empty, ParsePage then throws inside its
 				// own try, and the result is a document holding only an empty Books root.
@@ -131,9 +134,9 @@ namespace Safari
 					if (id != string.Empty)
 					{
 						using (WebClient webClient = new WebClient())
+						using (Stream stream = webClient.OpenRead(site + id))
+						using (StreamReader reader = new StreamReader(stream))
 						{
-							Stream stream = webClient.OpenRead(site + id);
-							StreamReader reader = new StreamReader(stream);
 							string line = reader.ReadToEnd();
 							XmlDocument xDoc2 = new XmlDocument();
 							xDoc2.XmlResolver = null;
@@ -146,8 +149,16 @@ namespace Safari
 								// paths pointing at this one book when a record holds several.
 								string xpathroot = "safari/" + xBook.Name + "[@id='" + xBook.Attributes["id"].InnerText + "']";
 
-								CreateXml(xDoc2, xpathroot, countId);
-								countId++;
+								// A book that lacks an element or has an unreadable date is left out;
+								// the books after it are still read.
+								try
+								{
+									CreateXml(xDoc2, xpathroot, countId);
+									countId++;
+								}
+								catch
+								{
+								}
 							}
 							stream.Close();
 							reader.Close();
@@ -155,8 +166,8 @@ namespace Safari
 
 					}
 				}
-				// Any exception, including a missing element in one book, ends the whole parse
-				// silently; items already appended to xml are kept.
+				// Any other exception, such as an unreadable search result or record, ends the
+				// whole parse silently; items already appended to xml are kept.
 				xDoc.RemoveAll();
 
 			}
@@ -175,7 +186,6 @@ namespace Safari
 		{
 			XmlElement ElementItem = xml.CreateElement("Item");
 			ElementItem.SetAttribute("ID", Convert.ToString(countId));
-			xml.DocumentElement.AppendChild(ElementItem);
 			//============================Title======================================================================
 			CreateNode(ElementItem, xDox, "Title", xpathroot + "/title");
 			//============================Edition========================================================
@@ -195,8 +205,7 @@ namespace Safari
 			ElementItem.AppendChild(ElementEdition);
 			//============================PublisherDate==================================================
 			XmlElement ElementPublishDate = xml.CreateElement("PublicationDate");
-			// A pubdate that DateTime.Parse cannot read throws and stops processing of all
-			// remaining books.
+			// A pubdate that DateTime.Parse cannot read throws and leaves this book out.
 			ElementPublishDate.InnerText = DateTime.Parse(xDox.SelectSingleNode(xpathroot + "/pubdate").InnerText).ToString("yyyy-MM-dd");
 
 			ElementPublishDate.Normalize();
@@ -293,6 +302,8 @@ namespace Safari
 			ElementLargeImage.InnerText = "http://www.oreilly.com/catalog/covers/" + booksID.Attributes["id"].InnerText + "_lrg.jpg";
 			ElementLargeImage.Normalize();
 			ElementItem.AppendChild(ElementLargeImage);
+			// Appended only once complete, so a book that throws above leaves no partial Item.
+			xml.DocumentElement.AppendChild(ElementItem);
 		}
 		/// <summary>
 		/// The xml parameter hides the field of the same name; this.xml is used only to create the
@@ -301,8 +312,7 @@ namespace Safari
 		private void CreateNode(XmlElement xml, XmlDocument xDox, string ElementName, string xpath)
 		{
 			XmlElement ElementTitle = this.xml.CreateElement(ElementName);
-			// Throws when the path is absent, which aborts the current book and every one after
-			// it.
+			// Throws when the path is absent, which leaves the current book out.
 			ElementTitle.InnerText = xDox.SelectSingleNode(xpath).InnerText;
 			ElementTitle.Normalize();
 			xml.AppendChild(ElementTitle);
@@ -352,15 +362,14 @@ namespace Safari
 			// sum mod 11, where 10 is written X and 11 means 0. Example 0-306-40615-2: sum 130,
 			// 130 % 11 = 9, 11 - 9 = 2.
 			int LastString = 11 - (strTotal % 11);
-			// Only the last position may be X; any other non-digit there makes Convert.ToInt32
-			// throw instead of returning false.
+			// Only the last position may be X; any other non-digit there returns false.
 			if (String.Compare(isbn.Substring(9, 1).ToUpper(), "X") == 0)
 			{
 				strISBNlast = 10;
 			}
-			else
+			else if (!int.TryParse(isbn.Substring(9, 1), out strISBNlast))
 			{
-				strISBNlast = Convert.ToInt32(isbn.Substring(9, 1));
+				return false;
 			}
 			// A remainder of zero gives 11, which the single check digit represents as 0.
 			if (LastString == 11 && strISBNlast == 0)
@@ -410,9 +419,12 @@ namespace Safari
 					total += num;
 				}
 			}
-			// This digit is never tested with IsDigit, so a non-digit in position 13 throws rather
-			// than returning false.
-			int strISBNlast = Convert.ToInt32(isbn13.Substring(12, 1));
+			// A non-digit in position 13 returns false.
+			int strISBNlast;
+			if (!int.TryParse(isbn13.Substring(12, 1), out strISBNlast))
+			{
+				return false;
+			}
 			// Example 978-0-306-40615-7: weighted sum 93, 93 % 10 = 3, 10 - 3 = 7; a zero
 			// remainder gives 10, accepted only with check digit 0.
 			int LastString = 10 - (total % 10);
@@ -483,11 +495,11 @@ namespace Safari
 			{
 				return "Not Correct ISBN";
 			}
-			// Only 978-prefixed ISBN-13s have an ISBN-10 form; other prefixes return a message
-			// string that lands in the ISBN element.
+			// Only 978-prefixed ISBN-13s have an ISBN-10 form; other prefixes leave the ISBN
+			// element empty.
 			if (isbn13.Substring(0, 3).ToString() != "978")
 			{
-				return "This ISBN Cann't Converet to ISBN-10";
+				return string.Empty;
 			}
 			else
 			{
