@@ -160,8 +160,6 @@ namespace Safari
 								{
 								}
 							}
-							stream.Close();
-							reader.Close();
 						}
 
 					}
