@@ -104,17 +104,12 @@ namespace Ozon
         /// <summary>
         /// regular expression for finding ProductID from web page
         /// </summary>
-        private const string regProductid = @".products = "";(\d+).*"";";
-
-        /// <summary>
-        /// regular expression for finding ProductID from web page
-        /// </summary>
         private const string regProductId = @".products = "";(\d+).*"";";
 
         /// <summary>
-        /// regular expression for filding ProductId from web list
+        /// regular expression for finding the count of products in a web list
         /// </summary>
-        private const string findingProducts = @"s.eVar12 = ""(\d+)"";";
+        private const string regItemsCount = @"s.eVar12 = ""(\d+)"";";
 
         /// <summary>
         /// Regular expression for finding serie
@@ -374,7 +369,7 @@ namespace Ozon
                         strLine = strLine.Normalize();
 
                         // вначале ищем строку продут Ид
-                        Regex regexprodid = new Regex(regProductid);
+                        Regex regexprodid = new Regex(regProductId);
 
                         if (!string.IsNullOrEmpty(strLine) && regexprodid.IsMatch(strLine))
                         {
@@ -415,14 +410,14 @@ namespace Ozon
         {
             bool result = false;
 
-            Regex rex = new Regex(@"<a href=""/context/detail/id/(\d+)/"" title");
+            Regex rex = new Regex(regList);
 
             // Сначала проверяем, есть ли интересующие нас регулярные выражения на странице Озона
             if (rex.IsMatch(this.OzonPage))
             {
                 /* ищем строку Artigles состоит n-цифр s.eVar12 = "2469825" для того, чтобы проверить количество.  */
 
-                Regex regex = new Regex(@"s.eVar12 = ""(\d+)"";");
+                Regex regex = new Regex(regItemsCount);
 
                 // проверяем существует ли вообще ItemsCount 
                 if (regex.IsMatch(this.OzonPage))
