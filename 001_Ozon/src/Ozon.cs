@@ -850,11 +850,9 @@ namespace Ozon
             char lastIsbnNum;
 
             // получаем последний символ в строке на предмет, что это цифра или Х || х
-            string s;
             try
             {
-                s = isbn.Substring(9, 1);
-                lastIsbnNum = Convert.ToChar(s);
+                lastIsbnNum = Convert.ToChar(isbn.Substring(9, 1));
             }
             catch
             {
@@ -869,10 +867,10 @@ namespace Ozon
             }
 
             // сумма произведений цифр на множители
-            int nAddingFlow = 0;
+            int nWeightedSum = 0;
 
             // в зависимости от положения в массиве запросов
-            int nSum = 10;
+            int nWeight = 10;
 
             // конвертируем строку запроса
             char[] q = isbn.ToCharArray();
@@ -894,14 +892,14 @@ namespace Ozon
                 }
 
                 // прибавляем число j, умноженное на множитель
-                nAddingFlow += j * nSum;
+                nWeightedSum += j * nWeight;
 
                 // уменьшаем множитель от 10 до 2
-                nSum--;
+                nWeight--;
             }
 
             // остаток от деления на 11
-            int b = 11 - (nAddingFlow % 11);
+            int nCheckDigit = 11 - (nWeightedSum % 11);
 
             // если проверяемый элемент Х-- возвращаем 10, если нет - конвертируем в Int
             long checkItem;
@@ -922,15 +920,15 @@ namespace Ozon
             }
 
             // если check item ровняется 0-- должен равняться 11
-            if (b == 11 && checkItem == 0)
+            if (nCheckDigit == 11 && checkItem == 0)
             {
-                // b ranges from 1 to 11. 165 % 11 = 0 gives b = 11, which matches a check digit of
-                // 0, so "5170123450" is valid.
+                // nCheckDigit ranges from 1 to 11. 165 % 11 = 0 gives nCheckDigit = 11, which
+                // matches a check digit of 0, so "5170123450" is valid.
                 return true;
             }
 
-            // если check item ровняется результату b-- isbn10 корректный
-            if (checkItem == b)
+            // если check item ровняется результату nCheckDigit-- isbn10 корректный
+            if (checkItem == nCheckDigit)
             {
                 return true;
             }
