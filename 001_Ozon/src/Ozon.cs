@@ -266,7 +266,6 @@ namespace Ozon
         /// <returns>найден ли продукт по запросу</returns>
         private bool FindCorrectUrl(string query)
         {
-            bool result;
             string fullUrlOzon = string.Empty;
 
             if (CheckISBN10(query))
@@ -302,16 +301,7 @@ namespace Ozon
                 fullUrlOzon = strUrl + query;
             }
 
-            if (this.GetPagefromWeb(fullUrlOzon))
-            {
-                result = true;
-            }
-            else
-            {
-                result = false;
-            }
-
-            return result;
+            return this.GetPagefromWeb(fullUrlOzon);
         }
 
         /// <summary>
@@ -493,7 +483,7 @@ namespace Ozon
                 Match match = rex.Match(this.OzonPage);
                 // Groups[0] is the whole match, including the title="Издательство"> prefix that
                 // regPublisher needs.
-                string line = match.Groups[0].Value.ToString();
+                string line = match.Groups[0].Value;
                 if (!string.IsNullOrEmpty(line))
                 {
                     Regex regex = new Regex(regPublisher, RegexOptions.IgnoreCase);
@@ -991,7 +981,7 @@ namespace Ozon
 
                 // ищем ISBN
                 string code = dr[0]["ISBNCode"].ToString();
-                string[] r = code.Split(Convert.ToChar(","));
+                string[] r = code.Split(',');
                 foreach (string s in r)
                 {
                     if (string.Compare(s.Substring(0, 1), "5") == 0)
@@ -1009,12 +999,10 @@ namespace Ozon
                 string author = dr[0]["Author"].ToString();
                 {
                     // Разбиваем авторов и заполняем массив
-                    string[] authors = author.Split(Convert.ToChar(","));
+                    string[] authors = author.Split(',');
                     foreach (string s in authors)
                     {
-                        // An empty char array makes TrimStart and TrimEnd remove whitespace from
-                        // both ends.
-                        item.Authors.Add(s.TrimStart(new char[0]).TrimEnd(new char[0]));
+                        item.Authors.Add(s.TrimStart().TrimEnd());
                     }
 
                     // ищем Description
