@@ -161,7 +161,7 @@ namespace Ozon
         /// <summary>
         /// Файл с Размерами формата
         /// </summary>
-        private XmlDocument xd = new XmlDocument();
+        private XmlDocument xmlFormat = new XmlDocument();
 
         /// <summary>
         /// Итоговый датасет для Озона
@@ -198,8 +198,8 @@ namespace Ozon
             try
             {
                 // If the format resource is missing or is not valid XML, the error is ignored and
-                // xd stays empty. The format lookup in FillProperties then finds nothing.
-                this.xd.LoadXml(Resources.format);
+                // xmlFormat stays empty. The format lookup in FillProperties then finds nothing.
+                this.xmlFormat.LoadXml(Resources.format);
             }
             catch
             {
@@ -413,10 +413,10 @@ namespace Ozon
                 if (regex.IsMatch(this.OzonPage))
                 {
                     Match matc = regex.Match(this.OzonPage);
-                    string matc1 = matc.Groups[1].Value;
+                    string itemsCount = matc.Groups[1].Value;
 
                     // если страница что-то нашла
-                    if (matc1 != "0")
+                    if (itemsCount != "0")
                     {
                         // если списком найдено несколько продуктов
                         MatchCollection matches = rex.Matches(this.OzonPage);
@@ -588,25 +588,25 @@ namespace Ozon
                         Match m = regDimensionP2.Match(line);
                         if (m.Groups.Count > 2)
                         {
-                            string matcher2 = m.Groups[2].Value;
+                            string strSize = m.Groups[2].Value;
                             double h = 0;
                             try
                             {
                                 // Millimetres are converted to hundredths of an inch: 168 / 25.4 *
                                 // 100 = 661.4, stored as "661", and 110 gives "433". A value that
                                 // fails to parse stays 0 and is written as "0".
-                                h = Convert.ToDouble(matcher2) / 25.4 * 100;
+                                h = Convert.ToDouble(strSize) / 25.4 * 100;
                             }
                             catch
                             {
                             }
 
                             item.Length = Math.Round(h, 0).ToString();
-                            matcher2 = m.Groups[1].Value;
+                            strSize = m.Groups[1].Value;
                             double d = 0;
                             try
                             {
-                                d = Convert.ToDouble(matcher2) / 25.4 * 100;
+                                d = Convert.ToDouble(strSize) / 25.4 * 100;
                             }
                             catch
                             {
@@ -636,7 +636,7 @@ namespace Ozon
                                     // unset.
                                     try
                                     {
-                                        XmlNode nd = this.xd.SelectSingleNode("OZONFormat/Format[@format = '" + searchItem + "']");
+                                        XmlNode nd = this.xmlFormat.SelectSingleNode("OZONFormat/Format[@format = '" + searchItem + "']");
                                         if (nd != null)
                                         {
                                             // In a matching Format node the last child holds the
@@ -769,46 +769,46 @@ namespace Ozon
             // items. Item IDs are 1-based, in the order the products were found.
             for (int i = 0; i < this.listResults.Count; i++)
             {
-                XmlElement newfromHtml = this.xml.CreateElement("Item");
+                XmlElement xmlItem = this.xml.CreateElement("Item");
 
-                // Set attribute with value to the root element
-                newfromHtml.SetAttribute("ID", (i + 1).ToString());
+                // Set attribute with value to the item element
+                xmlItem.SetAttribute("ID", (i + 1).ToString());
 
-                XmlElement xmlFromList = this.xml.CreateElement("Description");
+                XmlElement xmlDescription = this.xml.CreateElement("Description");
                 // Set through InnerXml, so this depends on the HtmlEncode in FillProperties for
                 // the description to be read as text.
-                xmlFromList.InnerXml = this.listResults[i].Descriptions;
-                xmlFromList.Normalize();
-                newfromHtml.AppendChild(xmlFromList);
+                xmlDescription.InnerXml = this.listResults[i].Descriptions;
+                xmlDescription.Normalize();
+                xmlItem.AppendChild(xmlDescription);
 
                 foreach (string item in this.listResults[i].Authors)
                 {
                     XmlElement xmlauthor = this.xml.CreateElement("Author");
                     xmlauthor.InnerText = item;
                     xmlauthor.Normalize();
-                    newfromHtml.AppendChild(xmlauthor);
+                    xmlItem.AppendChild(xmlauthor);
                 }
 
                 // Add Ozon elements.
-                this.CreateNode(newfromHtml, "DetailPageURL", this.listResults[i].DetailUrl);
-                this.CreateNode(newfromHtml, "Title", this.listResults[i].Title);
-                this.CreateNode(newfromHtml, "Publisher", this.listResults[i].Publisher);
-                this.CreateNode(newfromHtml, "Binding", this.listResults[i].PaperBack);
-                this.CreateNode(newfromHtml, "PublicationDate", this.listResults[i].PublicationDate);
-                this.CreateNode(newfromHtml, "NumberOfPages", this.listResults[i].NumberOfPages);
-                this.CreateNode(newfromHtml, "ISBN", this.listResults[i].ISBN);
-                this.CreateNode(newfromHtml, "ISBN13", this.listResults[i].ISBN13);
-                this.CreateNode(newfromHtml, "Length", this.listResults[i].Length);
-                this.CreateNode(newfromHtml, "Height", this.listResults[i].Height);
-                this.CreateNode(newfromHtml, "Width", this.listResults[i].Width);
-                this.CreateNode(newfromHtml, "SmallImage", this.listResults[i].SmallImage);
-                this.CreateNode(newfromHtml, "LargeImage", this.listResults[i].LargeImage);
+                this.CreateNode(xmlItem, "DetailPageURL", this.listResults[i].DetailUrl);
+                this.CreateNode(xmlItem, "Title", this.listResults[i].Title);
+                this.CreateNode(xmlItem, "Publisher", this.listResults[i].Publisher);
+                this.CreateNode(xmlItem, "Binding", this.listResults[i].PaperBack);
+                this.CreateNode(xmlItem, "PublicationDate", this.listResults[i].PublicationDate);
+                this.CreateNode(xmlItem, "NumberOfPages", this.listResults[i].NumberOfPages);
+                this.CreateNode(xmlItem, "ISBN", this.listResults[i].ISBN);
+                this.CreateNode(xmlItem, "ISBN13", this.listResults[i].ISBN13);
+                this.CreateNode(xmlItem, "Length", this.listResults[i].Length);
+                this.CreateNode(xmlItem, "Height", this.listResults[i].Height);
+                this.CreateNode(xmlItem, "Width", this.listResults[i].Width);
+                this.CreateNode(xmlItem, "SmallImage", this.listResults[i].SmallImage);
+                this.CreateNode(xmlItem, "LargeImage", this.listResults[i].LargeImage);
 
                 // добавляем цену FormattedPrice
-                this.CreateNode(newfromHtml, "FormattedPrice", this.listResults[i].FormatedPrice + " RUB");
-                this.CreateNode(newfromHtml, "Serie", this.listResults[i].Serie);
+                this.CreateNode(xmlItem, "FormattedPrice", this.listResults[i].FormatedPrice + " RUB");
+                this.CreateNode(xmlItem, "Serie", this.listResults[i].Serie);
                 // Needs the root element created in the constructor.
-                this.xml.DocumentElement.AppendChild(newfromHtml);
+                this.xml.DocumentElement.AppendChild(xmlItem);
             }
         }
 
