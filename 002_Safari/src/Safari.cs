@@ -32,7 +32,7 @@ namespace Safari
 		{
 			string surl = string.Empty;
 			string strTitle = strQueryItem.Trim();
-			strQueryItem = strQueryItem.Replace("-", string.Empty).Trim().TrimEnd().TrimStart();
+			strQueryItem = strQueryItem.Replace("-", string.Empty).Trim();
 			if (!string.IsNullOrEmpty(strQueryItem))
 			{
 				// A valid ISBN-10 is rewritten as ISBN-13 here, so the 10-digit branch below only
@@ -66,10 +66,10 @@ namespace Safari
 				DownloadformWeb(surl);
 				//xml生成
 				xml = new XmlDocument();
-				XmlDeclaration root = xml.CreateXmlDeclaration("1.0", "UTF-8", null);
+				XmlDeclaration dec = xml.CreateXmlDeclaration("1.0", "UTF-8", null);
+				xml.AppendChild(dec);
+				XmlElement root = xml.CreateElement("Books");
 				xml.AppendChild(root);
-				XmlElement element = xml.CreateElement("Books");
-				xml.AppendChild(element);
 				ParsePage();
 			}
 
@@ -495,7 +495,7 @@ namespace Safari
 			}
 			// Only 978-prefixed ISBN-13s have an ISBN-10 form; other prefixes leave the ISBN
 			// element empty.
-			if (isbn13.Substring(0, 3).ToString() != "978")
+			if (isbn13.Substring(0, 3) != "978")
 			{
 				return string.Empty;
 			}
@@ -513,8 +513,7 @@ namespace Safari
 				// Same weighting as CheckISBN10: digits 4 to 12 weighted 10 down to 2, then 11
 				// minus the sum mod 11, with 10 as X and 11 as 0.
 				int LastString = 11 - (strTotal % 11);
-				int temp = LastString;
-				switch (temp)
+				switch (LastString)
 				{
 					case 10: strISBN10 += "X"; break;
 					case 11: strISBN10 += 0; break;
