@@ -190,10 +190,10 @@ namespace Safari
 			XmlElement ElementEdition = xml.CreateElement("Edition");
 			// Editions are matched as lower-case English ordinal words; anything outside first to
 			// tenth leaves Edition empty but still appended.
-			string ss = xDox.SelectSingleNode(xpathroot + "/edition").InnerText.ToLower();
-			if (ss != string.Empty)
+			string strEdition = xDox.SelectSingleNode(xpathroot + "/edition").InnerText.ToLower();
+			if (strEdition != string.Empty)
 			{
-				int n = Array.IndexOf(edition, ss);
+				int n = Array.IndexOf(edition, strEdition);
 				if (n != -1)
 				{
 					ElementEdition.InnerText = (n + 1).ToString();
@@ -270,8 +270,8 @@ namespace Safari
 					{
 						// TrimStart strips the leading space left when a chapter has an empty
 						// heading.
-						string tOC = xChapter.SelectSingleNode("heading").InnerText + " " + xChapter.SelectSingleNode("title").InnerText + "\r\n";
-						strTOC += tOC.TrimStart();
+						string strChapter = xChapter.SelectSingleNode("heading").InnerText + " " + xChapter.SelectSingleNode("title").InnerText + "\r\n";
+						strTOC += strChapter.TrimStart();
 						if (xChapter.HasChildNodes)
 						{
 							foreach (XmlNode xSection in xChapter.ChildNodes)
@@ -295,25 +295,24 @@ namespace Safari
 			CreateNode(ElementItem, xDox, "SmallImage", xpathroot + "/imagelarge"); //大圖
 			//=======================LargeImage============
 			XmlElement ElementLargeImage = xml.CreateElement("LargeImage");
-			XmlNode booksID = xDox.SelectSingleNode(xpathroot);
+			XmlNode xBook = xDox.SelectSingleNode(xpathroot);
 			// The large cover address is built from the book's id, not read from the record.
-			ElementLargeImage.InnerText = "http://www.oreilly.com/catalog/covers/" + booksID.Attributes["id"].InnerText + "_lrg.jpg";
+			ElementLargeImage.InnerText = "http://www.oreilly.com/catalog/covers/" + xBook.Attributes["id"].InnerText + "_lrg.jpg";
 			ElementLargeImage.Normalize();
 			ElementItem.AppendChild(ElementLargeImage);
 			// Appended only once complete, so a book that throws above leaves no partial Item.
 			xml.DocumentElement.AppendChild(ElementItem);
 		}
 		/// <summary>
-		/// The xml parameter hides the field of the same name; this.xml is used only to create the
-		/// element, which is then appended under the passed parent.
+		/// Creates the element from the text at xpath and appends it under parent.
 		/// </summary>
-		private void CreateNode(XmlElement xml, XmlDocument xDox, string ElementName, string xpath)
+		private void CreateNode(XmlElement parent, XmlDocument xDox, string ElementName, string xpath)
 		{
-			XmlElement ElementTitle = this.xml.CreateElement(ElementName);
+			XmlElement ElementNode = xml.CreateElement(ElementName);
 			// Throws when the path is absent, which leaves the current book out.
-			ElementTitle.InnerText = xDox.SelectSingleNode(xpath).InnerText;
-			ElementTitle.Normalize();
-			xml.AppendChild(ElementTitle);
+			ElementNode.InnerText = xDox.SelectSingleNode(xpath).InnerText;
+			ElementNode.Normalize();
+			parent.AppendChild(ElementNode);
 		}
 		/// <summary>
 		/// 返回生成的XML
@@ -337,44 +336,44 @@ namespace Safari
 			{
 				return false;
 			}
-			int strTotal = 0, sk = 10;
+			int total = 0, weight = 10;
 			char[] Arr_strISBN = isbn.ToCharArray();
 			int i;
 			for (i = 0; i < Arr_strISBN.Length - 1; i++)
 			{
-				int ISBNString1;
+				int num;
 
 				if (Char.IsDigit(Arr_strISBN[i]))
 				{
-					ISBNString1 = Convert.ToInt32(Arr_strISBN[i].ToString());
+					num = Convert.ToInt32(Arr_strISBN[i].ToString());
 				}
 				else
 				{
 					return false;
 				}
-				strTotal += ISBNString1 * sk;
-				sk--;
+				total += num * weight;
+				weight--;
 			}
-			int strISBNlast;
+			int lastDigit;
 			// Weights run 10 down to 2 over the first nine digits; the check digit is 11 minus the
 			// sum mod 11, where 10 is written X and 11 means 0. Example 0-306-40615-2: sum 130,
 			// 130 % 11 = 9, 11 - 9 = 2.
-			int LastString = 11 - (strTotal % 11);
+			int checkDigit = 11 - (total % 11);
 			// Only the last position may be X; any other non-digit there returns false.
 			if (String.Compare(isbn.Substring(9, 1).ToUpper(), "X") == 0)
 			{
-				strISBNlast = 10;
+				lastDigit = 10;
 			}
-			else if (!int.TryParse(isbn.Substring(9, 1), out strISBNlast))
+			else if (!int.TryParse(isbn.Substring(9, 1), out lastDigit))
 			{
 				return false;
 			}
 			// A remainder of zero gives 11, which the single check digit represents as 0.
-			if (LastString == 11 && strISBNlast == 0)
+			if (checkDigit == 11 && lastDigit == 0)
 			{
 				return true;
 			}
-			if (strISBNlast == LastString)
+			if (lastDigit == checkDigit)
 			{
 				return true;
 			}
@@ -418,19 +417,19 @@ namespace Safari
 				}
 			}
 			// A non-digit in position 13 returns false.
-			int strISBNlast;
-			if (!int.TryParse(isbn13.Substring(12, 1), out strISBNlast))
+			int lastDigit;
+			if (!int.TryParse(isbn13.Substring(12, 1), out lastDigit))
 			{
 				return false;
 			}
 			// Example 978-0-306-40615-7: weighted sum 93, 93 % 10 = 3, 10 - 3 = 7; a zero
 			// remainder gives 10, accepted only with check digit 0.
-			int LastString = 10 - (total % 10);
-			if (LastString == 10 && strISBNlast == 0)
+			int checkDigit = 10 - (total % 10);
+			if (checkDigit == 10 && lastDigit == 0)
 			{
 				return true;
 			}
-			if (strISBNlast == LastString)
+			if (lastDigit == checkDigit)
 			{
 				return true;
 			}
@@ -458,11 +457,11 @@ namespace Safari
 			// The ISBN-10 check digit is dropped and a new one computed for the 978 prefix.
 			// Example 0306406152 gives 978030640615 plus 7.
 			string temp = "978" + isbn10.Substring(0, 9);
-			char[] tt = temp.ToCharArray();
+			char[] Arr_strISBN13 = temp.ToCharArray();
 			int total = 0;
-			for (int i = 1; i < tt.Length + 1; i++)
+			for (int i = 1; i < Arr_strISBN13.Length + 1; i++)
 			{
-				int num = Convert.ToInt32(tt[i - 1].ToString());
+				int num = Convert.ToInt32(Arr_strISBN13[i - 1].ToString());
 				if (i % 2 == 0)
 				{
 					total += num * 3;
@@ -503,21 +502,21 @@ namespace Safari
 			{
 				string strISBN10 = isbn13.Substring(3, 9);
 				char[] Arr_strISBN10 = strISBN10.ToCharArray();
-				int strTotal = 0, sk = 10;
+				int total = 0, weight = 10;
 				for (int i = 0; i < Arr_strISBN10.Length; i++)
 				{
-					int ISBNString1 = Convert.ToInt32(Arr_strISBN10[i].ToString());
-					strTotal += ISBNString1 * sk;
-					sk--;
+					int num = Convert.ToInt32(Arr_strISBN10[i].ToString());
+					total += num * weight;
+					weight--;
 				}
 				// Same weighting as CheckISBN10: digits 4 to 12 weighted 10 down to 2, then 11
 				// minus the sum mod 11, with 10 as X and 11 as 0.
-				int LastString = 11 - (strTotal % 11);
-				switch (LastString)
+				int checkDigit = 11 - (total % 11);
+				switch (checkDigit)
 				{
 					case 10: strISBN10 += "X"; break;
 					case 11: strISBN10 += 0; break;
-					default: strISBN10 += LastString; break;
+					default: strISBN10 += checkDigit; break;
 				}
 				return strISBN10;
 			}
